@@ -1,0 +1,18 @@
+namespace AlsaNex.Shared.DBRepository
+{
+    using System;
+    using System.Data;
+
+    public class WSDataReaderHandlerUtility : IWSDataReaderHandlerUtility
+    {     
+        public T GetDataFromReader<T>(IDataReader reader, string columnName)
+        {
+            if (reader[columnName] == DBNull.Value)
+            {
+                return default;
+            }
+
+            return (T)((object)(reader[columnName]));
+        }
+    }
+}

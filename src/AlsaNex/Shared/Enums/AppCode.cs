@@ -1,0 +1,12 @@
+namespace AlsaNex.Shared.Enums
+{
+    public enum AppCode
+    {
+        WS,
+        EBI,
+        FT,
+        JD,
+        ELK,
+        SHARED,
+    }
+}

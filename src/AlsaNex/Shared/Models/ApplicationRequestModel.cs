@@ -1,0 +1,9 @@
+namespace AlsaNex.Shared.Models
+{
+    public class ApplicationRequestModel
+    {
+        public string app { get; set; }
+        public string mode { get; set; }
+        public string token { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace AlsaNex.Shared.Models
+{
+    public class SPParameter
+    {
+        public string ParamName { get; set; }
+
+        public string Value { get; set; }
+    }
+}

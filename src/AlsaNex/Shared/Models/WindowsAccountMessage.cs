@@ -1,0 +1,10 @@
+namespace AlsaNex.Shared.Models
+{
+    public class WindowsAccountMessage
+    {
+        public string UserName { get; set; }
+        public string ServiceName { get; set; }
+        public string SecurityKey { get; set; }
+    }
+
+}

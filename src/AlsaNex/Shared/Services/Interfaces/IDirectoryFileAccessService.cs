@@ -1,0 +1,12 @@
+namespace AlsaNex.Shared.Services.Interfaces
+{
+    using System.IO;
+    using System.Security.AccessControl;
+
+    public interface IDirectoryFileAccessService
+    {
+        void GrantFileInfoAccess(FileInfo dInfo, FileSystemRights fsr);
+        void GrantDirInfoAccess(DirectoryInfo dInfo, FileSystemRights fsr);
+        void GrantDirAccess(string fullPath, FileSystemRights fsr);
+    }
+}

@@ -1,0 +1,9 @@
+using AlsaNex.Shared.Models;
+
+namespace AlsaNex.Shared.Services.Interfaces
+{
+    public interface ISMTPSettingService
+    {
+        SMTPSetting GetSMTPSetting();
+    }
+}

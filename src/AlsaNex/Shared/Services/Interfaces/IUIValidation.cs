@@ -1,0 +1,7 @@
+namespace AlsaNex.Shared.Services.Interfaces
+{
+    public interface IUIValidation
+    {
+        bool IsFennotraDirectory(string folderPath);
+    }
+}

@@ -1,0 +1,9 @@
+namespace AlsaNex.Shared.Services.Interfaces
+{
+    public interface IWindowServiceHelper
+    {
+        bool IsServiceInstalled(string serviceName);
+        bool IsServiceStop(string serviceName);        
+        bool StartService(string serviceName);
+    }
+}

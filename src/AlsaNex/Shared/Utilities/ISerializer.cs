@@ -1,0 +1,8 @@
+namespace AlsaNex.Shared.Utilities
+{
+    public interface ISerializer
+    {
+        string Serialize<T>(T input) where T : class;
+        T Deserialize<T>(string jsonstring) where T : class;
+    }
+}
