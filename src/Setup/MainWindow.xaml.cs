@@ -1,6 +1,5 @@
 namespace Setup
 {  
-    using AlsaNex.Setup.Shared.Extensions;
     using AlsaNex.Setup.Shared.Models;
     using AlsaNex.Shared.DBRepository;
     using AlsaNex.Shared.Enums;
@@ -39,6 +38,9 @@ namespace Setup
             InitializeComponent();
             _hostingSystem = new HostingSystem();
             _fileOperation = new FileOperation();
+            string jPath = _hostingSystem.PathCombine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), @"Fennotra Software\Fennotra Communication Services");
+            string logDir = _hostingSystem.PathCombine(jPath, ("Logs"));
+            Log = LogFactory.Create(_hostingSystem.PathCombine(logDir, _hostingSystem.GetDateTimeNow().ToString("yyyyMMdd") + @".install.log"));
             _configurationService = new ConfigurationService(_hostingSystem, _fileOperation, SerializerFactory.Create(), new UserAccountService(this.Log));
             DispatcherTimer appTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(1) };
 
@@ -178,13 +180,10 @@ namespace Setup
 
             AppDir = _hostingSystem.PathCombine(defaultPath, @"Fennotra Software", "Fennotra Communication Services");
 
-            SrvData.DBPassword = args["sqlpassword"];
+            SrvData.DBPassword = args["sqlpwd"];
 
             SrvData.UseSQLAuthorization = !string.IsNullOrEmpty(SrvData.DBUserName) && !string.IsNullOrEmpty(SrvData.DBPassword);
 
-            string jPath = _hostingSystem.PathCombine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), @"Fennotra Software\Fennotra Communication Services");
-            string logDir = _hostingSystem.PathCombine(jPath, ("Logs"));
-            Log = LogFactory.Create(_hostingSystem.PathCombine(logDir, _hostingSystem.GetDateTimeNow().ToString("yyyyMMdd") + @".install.log"));
             DataRepositoryService dbService = new(new DataRepositoryHandler(new DBConnectionFactory((SrvData.UseSQLAuthorization ?
                 _configurationService.BuildSqlAuthenticationConnectionString(SrvData.DBServer, "FennotraConstructionDM", SrvData.DBUserName, SrvData.DBPassword) :
                 _configurationService.BuildWindowsAuthenticationConnectionString(SrvData.DBServer, "FennotraConstructionDM", SrvData.DomainUserName, SrvData.DomainUserPwd))), new WSDataReaderHandlerUtility(), Log), _hostingSystem, Log);

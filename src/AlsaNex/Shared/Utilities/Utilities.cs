@@ -9,7 +9,7 @@ using System.Text;
 
 namespace AlsaNex.Shared.Utilities
 {
-    public class Utilities
+    public static class Utilities
     {
         public static bool IsValidEmail(string email)
         {
@@ -24,7 +24,7 @@ namespace AlsaNex.Shared.Utilities
             }
         }
    
-        public static string Md5GenerateHash(string message)
+        public static string Md5GenerateHash(this string message)
         {
             using (MD5 md5Hash = MD5.Create())
             {

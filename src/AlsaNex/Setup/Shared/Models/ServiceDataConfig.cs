@@ -2,8 +2,6 @@
  * Holds every value gathered during server configuration; ConfigurationService turns it into JSON
  * on disk and back.
  */
-using AlsaNex.Setup.Shared.Enums;
-
 namespace AlsaNex.Setup.Shared.Models
 {
     /// <summary>
