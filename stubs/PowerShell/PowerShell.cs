@@ -1,6 +1,7 @@
 // Stand-in for PowerShell 5.1's System.Management.Automation, for runs off Windows: only the members
 // that HostCmdExecuter calls. Invoke hands the script and its parameters on to pwsh (on PATH) and
-// raises pwsh's verbose, warning and error records on the matching streams.
+// raises pwsh's verbose, warning and error records on the matching streams. It holds no runspace,
+// so Dispose has nothing to release.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
@@ -9,7 +10,7 @@ using System.Linq;
 
 namespace System.Management.Automation
 {
-    public sealed class PowerShell
+    public sealed class PowerShell : IDisposable
     {
         // Runs the script with its parameters and prints each record of the three streams as one
         // line behind its stream's name.
@@ -84,6 +85,10 @@ try {
                 Directory.Delete(folder, true);
             }
             return new Collection<PSObject>();
+        }
+
+        public void Dispose()
+        {
         }
 
         private static string Quote(string text)

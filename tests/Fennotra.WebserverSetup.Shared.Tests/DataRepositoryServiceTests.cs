@@ -43,6 +43,10 @@ namespace Fennotra.WebserverSetup.Shared.Tests
                 Assert.True(CreateService().ExecSqlScripts(script));
 
                 Assert.Equal(new[] { "CREATE TABLE a (x int)\n", "INSERT INTO a VALUES (1)\nINSERT INTO a VALUES (2)\n" }, _handler.Commands.Select(c => c.Sql));
+
+                _handler.Commands.Clear();
+                Assert.True(CreateService().ExecSqlScripts(folder.Write("last.sql", "CREATE TABLE b (x int)\nGO\nINSERT INTO b VALUES (1)\n")));
+                Assert.Equal(new[] { "CREATE TABLE b (x int)\n", "INSERT INTO b VALUES (1)\n" }, _handler.Commands.Select(c => c.Sql));
             }
         }
 

@@ -26,6 +26,20 @@ namespace Fennotra.WebserverSetup.Shared.Tests
             Assert.Equal("true", args["help"]);
             Assert.Equal("8351", args["tcpport"]);
             Assert.Empty(new HostingSystem().GetCommandArguments(null));
+
+            args = new HostingSystem().GetCommandArguments(new[] { "--pvxpath", "C:\\GJCWIN", "--email", "admin@fennotra.test" });
+            Assert.Equal("C:\\GJCWIN", args["pvxpath"]);
+            Assert.Equal(2, args.Count);
+        }
+
+        [Fact]
+        public void AccountNameIsSplitIntoDomainAndUser()
+        {
+            var accounts = new UserAccountService(new RecordingLog());
+
+            Assert.Equal(("dom", "svc"), (accounts.GetDomain("dom\\svc"), accounts.GetUsername("dom\\svc")));
+            Assert.Equal(("dom.test", "svc"), (accounts.GetDomain("svc@dom.test"), accounts.GetUsername("svc@dom.test")));
+            Assert.Equal(("", "svc"), (accounts.GetDomain("svc"), accounts.GetUsername("svc")));
         }
 
         [Fact]

@@ -95,7 +95,7 @@ namespace Fennotra.WebserverSetup.Shared.Tests
         }
 
         [Fact]
-        public void WebServerGetsItsSslCertificateForTheTcpPort()
+        public void WebServerGetsItsSslCertificateForTheHttpsPort()
         {
             using (var folder = new TempFolder())
             {
@@ -107,7 +107,7 @@ namespace Fennotra.WebserverSetup.Shared.Tests
                 store.Add(certificate);
                 try
                 {
-                    new WebServerConfigurator(_hostCmdExecuter, _log).Configure(new ServiceDataConfig { TcpPortNumber = 8351, SslCertificate = name }, () => { });
+                    new WebServerConfigurator(_hostCmdExecuter, _log).Configure(new ServiceDataConfig { TcpPortNumber = 8351, HttpsPortNumber = 8484, SslCertificate = name }, () => { });
                 }
                 finally
                 {
@@ -115,9 +115,9 @@ namespace Fennotra.WebserverSetup.Shared.Tests
                     store.Close();
                 }
 
-                Assert.Contains("netsh http del sslcert ipport=0.0.0.0:8351", _log.Text);
-                Assert.Contains("netsh http del urlacl url=https://+:8351/", _log.Text);
-                Assert.Matches($"netsh http add sslcert ipport=0.0.0.0:8351 certhash={certificate.Thumbprint} appid={{[0-9a-f-]{{36}}}}", _log.Text);
+                Assert.Contains("netsh http del sslcert ipport=0.0.0.0:8484", _log.Text);
+                Assert.Contains("netsh http del urlacl url=https://+:8484/", _log.Text);
+                Assert.Matches($"netsh http add sslcert ipport=0.0.0.0:8484 certhash={certificate.Thumbprint} appid={{[0-9a-f-]{{36}}}}", _log.Text);
             }
         }
 
@@ -126,9 +126,9 @@ namespace Fennotra.WebserverSetup.Shared.Tests
         {
             new X509Store(StoreName.My, StoreLocation.LocalMachine).Open(OpenFlags.ReadWrite);
 
-            new WebServerConfigurator(_hostCmdExecuter, _log).Configure(new ServiceDataConfig { TcpPortNumber = 8351, SslCertificate = "no-such-certificate.test" }, () => { });
+            new WebServerConfigurator(_hostCmdExecuter, _log).Configure(new ServiceDataConfig { TcpPortNumber = 8351, HttpsPortNumber = 8484, SslCertificate = "no-such-certificate.test" }, () => { });
 
-            Assert.Contains("netsh http del sslcert ipport=0.0.0.0:8351", _log.Text);
+            Assert.Contains("netsh http del sslcert ipport=0.0.0.0:8484", _log.Text);
             Assert.DoesNotContain("add sslcert", _log.Text);
         }
 

@@ -53,6 +53,9 @@ namespace Fennotra.WebserverSetup.Shared.Tests
                 Assert.Equal("content of A", File.ReadAllText(Path.Combine(target, "A.7z")));
                 Assert.False(File.Exists(folder.Combine("outside.jz")) || File.Exists(folder.Combine("outside.7z")));
                 Assert.Contains(_log.Lines, line => line.StartsWith("Downloading '../outside.jz' - skipped"));
+
+                Assert.False(CreateRepoService().DownloadRepoFiles(target, "ALSANEX", new[] { "Missing.jz|1.0" }));
+                Assert.False(File.Exists(Path.Combine(target, "Missing.7z")));
             }
         }
 

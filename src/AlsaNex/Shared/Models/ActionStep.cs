@@ -15,7 +15,7 @@ namespace AlsaNex.Shared.Models
             if (actionStep == null)
                 return false;
 
-            if (Silent == actionStep.Silent && Log == actionStep.Log && ActionCommand.Equals(actionStep.ActionCommand))
+            if (Silent == actionStep.Silent && Log == actionStep.Log && Equals(ActionCommand, actionStep.ActionCommand))
                 return true;
             else
                 return false;

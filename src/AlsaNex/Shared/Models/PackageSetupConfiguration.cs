@@ -13,7 +13,7 @@ namespace AlsaNex.Shared.Models
             if (packageSetup == null)
                 return false;
 
-            if (Preinstaller != null && Preinstaller.SequenceEqual(packageSetup.Preinstaller)
+            if (Preinstaller != null && packageSetup.Preinstaller != null && Preinstaller.SequenceEqual(packageSetup.Preinstaller)
                 )
                 return true;
             else
@@ -23,7 +23,7 @@ namespace AlsaNex.Shared.Models
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Preinstaller?.Count ?? 0;
         }
     }
 }

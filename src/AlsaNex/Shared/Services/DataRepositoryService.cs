@@ -116,6 +116,10 @@ namespace AlsaNex.Shared.Services
                     else
                         query += item + "\n";
                 }
+                if (!string.IsNullOrWhiteSpace(query))
+                {
+                    _wSDBRepositoryHandler.ExecuteNonQuery(query, CommandType.Text);
+                }
                 return true;
             }
             catch (Exception e)
@@ -220,8 +224,8 @@ namespace AlsaNex.Shared.Services
                                                                 Declare @hostName varchar(50)
                                                                 select @hostName = @@SERVERNAME
 
-                                                                SET @vSQLStmt = 'master.dbo.xp_cmdshell ''sqlcmd -S ' + @hostName + ' -U ' + @username + ' -P ' + @password + ' -d ' + @database + ' -i ""' + @directoryPath + '\' + @vFileName + '""'''
-                                                                EXECUTE(@vSQLStmt)
+                                                                SET @vSQLStmt = 'sqlcmd -S ' + @hostName + ' -U ""' + REPLACE(@username, '""', '""""') + '"" -P ""' + REPLACE(@password, '""', '""""') + '"" -d ""' + REPLACE(@database, '""', '""""') + '"" -i ""' + @directoryPath + '\' + @vFileName + '""'
+                                                                EXECUTE master.dbo.xp_cmdshell @vSQLStmt
 
                                                                 FETCH NEXT FROM cFiles INTO @vFileName
                                                         END

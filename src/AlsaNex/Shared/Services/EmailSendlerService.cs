@@ -43,9 +43,12 @@ namespace AlsaNex.Shared.Services
                 if (smtpClient != null)
                 {
                     var sendFrom = String.IsNullOrEmpty(_setting.SendFrom) ? "noreplay@" + _setting.Host : _setting.SendFrom;
-                    var message = CreateEmailMessage(sendFrom, sendTo, subject, messageBody, true);
+                    using var message = CreateEmailMessage(sendFrom, sendTo, subject, messageBody, true);
                     _log.Write(string.Format("Sending email: Host = {0}, port:{1}, UserName: {2}, EnableSsl: {3}", smtpClient.Host, smtpClient.Port, _setting.UserName, smtpClient.EnableSsl));
-                    smtpClient.Send(message);
+                    using (smtpClient)
+                    {
+                        smtpClient.Send(message);
+                    }
                     result = true;
                 }
             }
@@ -57,8 +60,8 @@ namespace AlsaNex.Shared.Services
         }
         public void SendEmail(string mailsender, string sendTo, string subject, string mailbody, string senderHost, int senderPort, string username, string password)
         {
-            MailMessage msg = new MailMessage(mailsender, sendTo);
-            SmtpClient dClient = new SmtpClient();
+            using MailMessage msg = new MailMessage(mailsender, sendTo);
+            using SmtpClient dClient = new SmtpClient();
             dClient.Port = senderPort;
             dClient.DeliveryMethod = SmtpDeliveryMethod.Network;
             if (!(string.IsNullOrEmpty(username) || string.IsNullOrEmpty(password)))

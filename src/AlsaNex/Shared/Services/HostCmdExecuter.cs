@@ -67,7 +67,7 @@ namespace AlsaNex.Shared.Services
             bool errorsFound = false;
             try
             {
-                var powershell = PowerShell.Create();
+                using var powershell = PowerShell.Create();
                 powershell.AddScript(script);
                 foreach (var parameter in parameters)
                 {

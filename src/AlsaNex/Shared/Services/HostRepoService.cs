@@ -180,6 +180,7 @@ namespace AlsaNex.Shared.Services
                             catch (Exception ex)
                             {
                                 _log.Write($"Downloading '{repoFileName}' - error: {ex.Message}");
+                                return false;
                             }
                             _log.Write($"Downloading '{repoFileName}' - done");
 

@@ -19,13 +19,13 @@ namespace AlsaNex.Shared.Services
 
         public bool ExtractFiles(string directory, string appDir, System.Action beforeProgressCallback, System.Action afterProgressCallback)
         {
-            var filenames = _hostingSystem.GetFiles(directory, $"*.{ZIP_S}");
             var cmdFileName = _hostingSystem.PathCombine(appDir, $"{ZIP_S}Dec.exe");
 
             if (!_hostingSystem.DirectoryExists(directory))
             {
                 _hostingSystem.CreateDirectory(directory);
             }
+            var filenames = _hostingSystem.GetFiles(directory, $"*.{ZIP_S}");
 
             foreach (var filename in filenames)
             {

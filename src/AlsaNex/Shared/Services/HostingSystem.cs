@@ -107,7 +107,7 @@ namespace AlsaNex.Shared.Services
 
         public void StartProcessHidden(string cmd, string args, string workingDir)
         {
-            var process = new Process
+            using var process = new Process
             {
                 StartInfo = new ProcessStartInfo
                 {
@@ -150,7 +150,7 @@ namespace AlsaNex.Shared.Services
                 return arguments;
             }
 
-            var splitter = new Regex(@"^-{1,2}|^/|=|:", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+            var splitter = new Regex(@"^-{1,2}|^/|(?<=^[-/][^=:]*)[=:]", RegexOptions.IgnoreCase | RegexOptions.Compiled);
             var remover = new Regex(@"^['""]?(.*?)['""]?$", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
             string parameter = null;

@@ -146,7 +146,7 @@ namespace AlsaNex.Shared.Services
                 }
                 else
                 {
-                    return userName;
+                    return string.Empty;
                 }
             }
         }
@@ -220,6 +220,10 @@ namespace AlsaNex.Shared.Services
 
             //get WindowsIdentity 
             WindowsIdentity identity = GetUserIdentity(UserName, password);
+            if (identity == null)
+            {
+                return HasWriteAccess;
+            }
             _log.Write(" Got WindowsIdentity");
 
             WindowsPrincipal principal = new WindowsPrincipal(identity);
@@ -254,13 +258,14 @@ namespace AlsaNex.Shared.Services
                 _log.Write("Impersonating Domain :" + domain);
                 res = GetUserIdentity(userName, domain, password);
             }
-            else
+            else if (IsValidUser(userName, password))
             {
                 _log.Write("Checking User AccessDirectory for :" + userName);
                 res = GetWindowsIdentity(userName);
             }
 
-            if (res == null)
+            // An identity built from the name alone stands only for a user whose password is valid.
+            if (res == null && IsValidUser(userName, password))
             {
                 _log.Write("checking domainImpersonate step  user: " + userName + " ");
                 res = GetWindowsIdentity(userName);

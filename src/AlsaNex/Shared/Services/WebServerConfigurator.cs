@@ -52,12 +52,12 @@ namespace AlsaNex.Shared.Services
         {
             List<string> retVal2 = new List<string>();
 
-            if (SrvData.TcpPortNumber != 0)
+            if (SrvData.HttpsPortNumber != 0)
             {
                 Regex regex = new Regex("^\\d+$");
 
                 string SslCertificateName = SrvData.SslCertificate;
-                string Port = regex.Match(SrvData.TcpPortNumber.ToString()).Success ? $":{SrvData.TcpPortNumber}" : "n/a";
+                string Port = regex.Match(SrvData.HttpsPortNumber.ToString()).Success ? $":{SrvData.HttpsPortNumber}" : "n/a";
                 if (!string.IsNullOrWhiteSpace(Port) && !string.IsNullOrWhiteSpace(SslCertificateName))
                 {
 

@@ -7,7 +7,6 @@
  */
 using AlsaNex.Shared.Services.Interfaces;
 using AlsaNex.Shared.Services.Log;
-using AlsaNex.Setup.Shared.Properties;
 using System;
 using System.Diagnostics;
 using System.Linq;
@@ -39,7 +38,7 @@ namespace Fennotra.WebserverSetup.Shared.Services
 			bool result = true;
 			if (IsServiceInstalled(serviceName))
 			{
-				ServiceController serviceController = new ServiceController(serviceName);
+				using ServiceController serviceController = new ServiceController(serviceName);
 
 				try
 				{
@@ -93,7 +92,7 @@ namespace Fennotra.WebserverSetup.Shared.Services
 			bool result = false;
 			if (IsServiceInstalled(serviceName))
 			{
-				ServiceController serviceController = new ServiceController(Settings.Default.ALSANEXServiceName);
+				using ServiceController serviceController = new ServiceController(serviceName);
 				if (serviceController != null)
 				{
 
