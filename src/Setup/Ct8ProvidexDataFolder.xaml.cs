@@ -110,7 +110,7 @@ namespace Setup
                     // The returned flag decides the colour, the authenticated state and whether
                     // Test is enabled again.
                     bool isAuthenticateUser = this._userAccountService.AccessDirectory(dir, this.UserId, this.Password);
-                    this.ResetTestUserDomain(isAuthenticateUser, Visibility.Visible, "user " + this.UserId + " has write access");
+                    this.ResetTestUserDomain(isAuthenticateUser, Visibility.Visible, isAuthenticateUser ? "user " + this.UserId + " has write access" : "user: " + this.UserId + " doesn't have write access to the folder");
                     return;
                 }
                 catch (UnauthorizedAccessException accessEx)

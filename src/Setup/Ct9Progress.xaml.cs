@@ -87,21 +87,21 @@ namespace Setup
             uc3PrBar.Value = 0;
             // the number of steps, need to adjust if add or delete steps
             uc3PrBar.Maximum = 72;
-            // save data.cfg file every time when try to install
-            UpdateSrvData();
-            MovePrBar();
-            string homeDir = _mw.AppDir;
-            // The application folder must exist before the decompressor is written into it.
-            if (!_hostingSystem.DirectoryExists(homeDir))
-            {
-                _hostingSystem.CreateDirectory(homeDir);
-            }
             // The temp folder sits at a fixed path, so a leftover from an earlier run is deleted
             // first, and any failure to delete it is ignored.
             string tempDir = _hostingSystem.PathCombine(_hostingSystem.GetTempPath(), "~ALSANEX~Tmp");
             
             try
             {
+                // save data.cfg file every time when try to install
+                UpdateSrvData();
+                MovePrBar();
+                string homeDir = _mw.AppDir;
+                // The application folder must exist before the decompressor is written into it.
+                if (!_hostingSystem.DirectoryExists(homeDir))
+                {
+                    _hostingSystem.CreateDirectory(homeDir);
+                }
                 if (_hostingSystem.DirectoryExists(tempDir))
                 {
                     try

@@ -77,6 +77,7 @@ namespace Setup
                     {
                         _hostingSystem.StartProcessHidden(exe, "", AppDir);
                         Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => { Close(); }));
+                        return;
                     }
                 }
 

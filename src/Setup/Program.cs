@@ -20,14 +20,15 @@ namespace Setup
         }
         /// <summary>
         /// Maps the requested name to a resource key, e.g. "Foo.Bar, Version=1.0" becomes
-        /// "Foo_Bar". Names ending in _resources are skipped by returning null.
+        /// "Foo_Bar". Names ending in _resources, and names with no such resource, get null.
         /// </summary>
         Assembly CurrentDomainAssemblyResolve(object sender, ResolveEventArgs args)
         {
             String resourceName = args.Name.Contains(",") ? args.Name.Substring(0, args.Name.IndexOf(',')) : args.Name.Replace(".dll", "");
             resourceName = resourceName.Replace(".", "_");
             if (resourceName.EndsWith("_resources") ) return null;
-            return Assembly.Load((byte[])new ResourceManager(this.GetType().Namespace + ".Properties.Resources", Assembly.GetExecutingAssembly()).GetObject(resourceName));
+            var assembly = (byte[])new ResourceManager(this.GetType().Namespace + ".Properties.Resources", Assembly.GetExecutingAssembly()).GetObject(resourceName);
+            return assembly != null ? Assembly.Load(assembly) : null;
         }
 
     }

@@ -3,7 +3,7 @@
  * Windows networking API for the remote name of a mapped drive letter and, failing that, fall back
  * to WMI's Win32_Share list of local disk shares. GetUNCPath2 picks the longest matching share
  * path and uses the DNS host name and share name; GetUNCPath needs an exact share path and uses
- * the machine name.
+ * the machine name and share name.
  */
 using System;
 using System.Collections.Generic;
@@ -60,22 +60,23 @@ namespace AlsaNex.Setup.Shared.Helper
 		private static string GetNetworkPath(string path)
 		{
 			string result = path;
-			ManagementObjectSearcher searcher = new ManagementObjectSearcher("select * from win32_share");
-			ManagementClass mc = new ManagementClass("Win32_Share");
+			using ManagementObjectSearcher searcher = new ManagementObjectSearcher("select * from win32_share");
+			using ManagementClass mc = new ManagementClass("Win32_Share");
 
 			Dictionary<string, string> sharedData = new Dictionary<string, string>();
 			try
 			{
-				foreach (ManagementObject o in searcher.Get())
+				using ManagementObjectCollection shares = searcher.Get();
+				foreach (ManagementObject o in shares)
 				{
 					if (o["Type"].ToString() == "0")
 					{
 						string shareName = (o["Name"] ?? "").ToString();
 						string sharePath = (o["Path"] ?? "").ToString();
-						// StartsWith is case-sensitive; a second share with the same path makes
-						// Add throw, which the catch below swallows, ending the scan with the
-						// shares collected so far.
-						if (!string.IsNullOrWhiteSpace(sharePath) && path.StartsWith(sharePath))
+						// A share matches its own folder and the folders below it, in any letter
+						// case; a second share with the same path makes Add throw, which the catch
+						// below swallows, ending the scan with the shares collected so far.
+						if (!string.IsNullOrWhiteSpace(sharePath) && (path + "\\").StartsWith(sharePath.TrimEnd('\\') + "\\", StringComparison.OrdinalIgnoreCase))
 						{
 							sharedData.Add(sharePath, shareName);
 						}
@@ -102,7 +103,7 @@ namespace AlsaNex.Setup.Shared.Helper
 						key = item;
 					}
 				}
-				result = $"\\\\{Dns.GetHostEntry("").HostName}\\{path.Replace(key, value)}";
+				result = $"\\\\{Dns.GetHostEntry("").HostName}\\{value + path.Substring(key.TrimEnd('\\').Length)}";
 
 			}
 
@@ -140,27 +141,29 @@ namespace AlsaNex.Setup.Shared.Helper
 			string machineName = Environment.MachineName;
 			if (!string.IsNullOrWhiteSpace(pathroot) || pathroot.Contains(":"))
 			{
-				// Only a path equal to a share's local path converts, and the share name is not
-				// used: D:\Shared becomes \\MACHINE\Shared whatever the share is called.
-				if (IsSharedFolder(path))
+				// Only a path equal to a share's local path converts, to the share name: D:\Shared
+				// shared as Data becomes \\MACHINE\Data.
+				if (IsSharedFolder(path, out string shareName))
 				{
-					path = path.Remove(0, pathroot.Length);
-					path = Path.Combine($"\\\\{machineName}", path);
+					path = Path.Combine($"\\\\{machineName}", shareName);
 				}
 			}
 			return path;
 		}
-		private static bool IsSharedFolder(string sharePath)
+		private static bool IsSharedFolder(string sharePath, out string shareName)
 		{
 			var result = false;
-			var shares = new ManagementObjectSearcher("select * from win32_share");
-			foreach (ManagementObject mo in shares.Get())
+			shareName = null;
+			using var shares = new ManagementObjectSearcher("select * from win32_share");
+			using var sharesFound = shares.Get();
+			foreach (ManagementObject mo in sharesFound)
 			{
 				//Type property specifies the type of the resource being shared
 				//Type = 0 File sharing, Type = 1 Print sharing
 				//Path property specifies the local path for the shared resource.
-				if (mo["Type"].ToString() == "0" && mo["Path"].ToString() == sharePath)
+				if (mo["Type"].ToString() == "0" && string.Equals(mo["Path"].ToString(), sharePath, StringComparison.OrdinalIgnoreCase))
 				{
+					shareName = mo["Name"].ToString();
 					result = true;
 					break;
 				}
