@@ -1,5 +1,6 @@
 namespace Setup
 {  
+    using AlsaNex.Setup.Shared;
     using AlsaNex.Setup.Shared.Models;
     using AlsaNex.Shared.DBRepository;
     using AlsaNex.Shared.Enums;
@@ -116,8 +117,8 @@ namespace Setup
 
                     ct5Http.txtAccountCode.Text = SrvData.AccountCode;
                     ct5Http.txtAdminEmail.Text = SrvData.WebServerAdminEmail;
-                    ct5Http.txtTCPPort.Text = (SrvData.TcpPortNumber == 0 ? 8351 : SrvData.TcpPortNumber).ToString();
-                    ct5Http.txtHttpsPort.Text = (SrvData.HttpsPortNumber == 0 ? 8484 : SrvData.HttpsPortNumber).ToString();
+                    ct5Http.txtTCPPort.Text = (SrvData.TcpPortNumber == 0 ? VariableName.DEFAULT_TPC_PORT : SrvData.TcpPortNumber).ToString();
+                    ct5Http.txtHttpsPort.Text = (SrvData.HttpsPortNumber == 0 ? VariableName.DEFAULT_HTTPS_PORT : SrvData.HttpsPortNumber).ToString();
                     ct5Http.txtSSLCertificate.Text = SrvData.SslCertificate;
                     ct5Http.txtCnCertificate.Text = SrvData.CnCertificate;
                     if (ct8ProvidexDataFolder.txtPVXDataDir is not null)
@@ -170,10 +171,10 @@ namespace Setup
             }
 
             int.TryParse(args["tcpport"], out var t);
-            SrvData.TcpPortNumber = t == 0 ? 8351 : t;
+            SrvData.TcpPortNumber = t == 0 ? VariableName.DEFAULT_TPC_PORT : t;
 
             int.TryParse(args["httpsport"], out var s);
-            SrvData.HttpsPortNumber = s == 0 ? 8484 : s;
+            SrvData.HttpsPortNumber = s == 0 ? VariableName.DEFAULT_HTTPS_PORT : s;
 
             SrvData.SslCertificate = args["sslcert"] ?? @"fennotra.jonasportal.example";
             SrvData.DBUserName = args["sqluser"];

@@ -180,7 +180,7 @@ namespace AlsaNex.Shared.Services
                     {
                         try
                         {
-                            if (sourcefile.EndsWith(VariableName.SslUpdateFiles[2])) // post-update ssl fennotra service file
+                            if (sourcefile.EndsWith(VariableName.SslUpdateFiles[(int)VariableName.SslUpdateFileIndex.script])) // post-update ssl fennotra service file
                             {
                                 if (!UpdateCertificate(tmpDir, packagesDir))
                                 {
@@ -220,8 +220,8 @@ namespace AlsaNex.Shared.Services
         private bool UpdateCertificate(string tmpDir, string package)
         {
             var packageDir = _hostingSystem.PathCombine(tmpDir, "Packages", package);
-            var pfxFile = Directory.EnumerateFiles(packageDir, "*.*", SearchOption.TopDirectoryOnly).FirstOrDefault(s => s.EndsWith(VariableName.SslUpdateFiles[0]));
-            if (!_hostingSystem.FileExist(_hostingSystem.PathCombine(packageDir, VariableName.SslUpdateFiles[1])))
+            var pfxFile = Directory.EnumerateFiles(packageDir, "*.*", SearchOption.TopDirectoryOnly).FirstOrDefault(s => s.EndsWith(VariableName.SslUpdateFiles[(int)VariableName.SslUpdateFileIndex.pfx]));
+            if (!_hostingSystem.FileExist(_hostingSystem.PathCombine(packageDir, VariableName.SslUpdateFiles[(int)VariableName.SslUpdateFileIndex.key])))
             {
                 _log.Write("ERROR Updating certificate, key file not found");
                 return false;
@@ -233,8 +233,8 @@ namespace AlsaNex.Shared.Services
                 return false;
             }
 
-            var certKey = _hostingSystem.ReadAllText(_hostingSystem.PathCombine(packageDir, VariableName.SslUpdateFiles[1]));
-            var powershell = _hostingSystem.ReadAllText(_hostingSystem.PathCombine(packageDir, VariableName.SslUpdateFiles[2]));
+            var certKey = _hostingSystem.ReadAllText(_hostingSystem.PathCombine(packageDir, VariableName.SslUpdateFiles[(int)VariableName.SslUpdateFileIndex.key]));
+            var powershell = _hostingSystem.ReadAllText(_hostingSystem.PathCombine(packageDir, VariableName.SslUpdateFiles[(int)VariableName.SslUpdateFileIndex.script]));
 
             var parameters = new Dictionary<string, string> { { "serviceName", "Fennotra Communication Services" }, { "certificateFile", _hostingSystem.PathCombine(packageDir, pfxFile) }, { "password", certKey }, { "packageDir", packageDir } };
             return _hostCmdExecuter.ExecutePowerShell(powershell, parameters);
