@@ -157,14 +157,12 @@ namespace Setup
                     }
                 );
 
-                string output = string.Empty;
-                // The text returned in output is not used here.
                 isOK = _hostApplicationService.MovePackagesFromTempToApplicationFolder(
                     tempDir, 
                     homeDir,
                     () => {
                     MovePrBar();
-                }, out output, true);
+                }, out _, true);
 
                 // Uses the SrvData that UpdateSrvData has just saved.
                 _webServerConfigurator.Configure(_mw.SrvData, () => {
@@ -386,7 +384,7 @@ namespace Setup
 
                 _mw.SrvData.AccountCode = _mw.ct5Http.txtAccountCode.Text;
                 _mw.SrvData.WebServerAdminEmail = _mw.ct5Http.txtAdminEmail.Text;
-                Int32 value = 8484;
+                Int32 value;
                 // A port is stored only when its text parses as a whole number; for text such as
                 // "84a4" SrvData keeps its previous value.
                 if (Int32.TryParse(_mw.ct5Http.txtHttpsPort.Text, out value))
@@ -394,7 +392,6 @@ namespace Setup
                     _mw.SrvData.HttpsPortNumber = value;
                 }
 
-                value = 8351;
                 if (Int32.TryParse(_mw.ct5Http.txtTCPPort.Text, out value))
                 {
                     _mw.SrvData.TcpPortNumber = value;

@@ -40,7 +40,7 @@ namespace Setup
             _hostingSystem = new HostingSystem();
             _fileOperation = new FileOperation();
             string jPath = _hostingSystem.PathCombine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), @"Fennotra Software\Fennotra Communication Services");
-            string logDir = _hostingSystem.PathCombine(jPath, ("Logs"));
+            string logDir = _hostingSystem.PathCombine(jPath, "Logs");
             Log = LogFactory.Create(_hostingSystem.PathCombine(logDir, _hostingSystem.GetDateTimeNow().ToString("yyyyMMdd") + @".install.log"));
             _configurationService = new ConfigurationService(_hostingSystem, _fileOperation, SerializerFactory.Create(), new UserAccountService(this.Log));
             DispatcherTimer appTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(1) };
@@ -372,7 +372,7 @@ namespace Setup
                 }
                 ct8ProvidexDataFolder.Init(this);
                 ct8ProvidexDataFolder.UserId = this.Ct4WindowsAccount.txtDomainUserName.Text;
-                ct8ProvidexDataFolder.Password = this.Ct4WindowsAccount.txtDomainUserPwd.Password.ToString();
+                ct8ProvidexDataFolder.Password = this.Ct4WindowsAccount.txtDomainUserPwd.Password;
 
                 if (ct8ProvidexDataFolder.IsAuthenticatedDomainUser == true)
                 {

@@ -12,7 +12,7 @@ namespace AlsaNex.Shared.DBRepository
                 return default;
             }
 
-            return (T)((object)(reader[columnName]));
+            return (T)reader[columnName];
         }
     }
 }

@@ -107,7 +107,7 @@ namespace AlsaNex.Shared.Services
         {
             try
             {
-                MailAddress address = new MailAddress(email);
+                new MailAddress(email);
             }
             catch (Exception)
             {

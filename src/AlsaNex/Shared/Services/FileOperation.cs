@@ -37,8 +37,7 @@ namespace AlsaNex.Shared.Services
         public string ReadFile(string filename)
         {
             System.IO.StreamReader objReader = System.IO.File.OpenText(filename);
-            string strFileData = "";
-            strFileData = objReader.ReadToEnd();
+            string strFileData = objReader.ReadToEnd();
             objReader.Close();
             return strFileData;
         }

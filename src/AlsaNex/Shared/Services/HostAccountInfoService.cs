@@ -97,7 +97,7 @@ namespace AlsaNex.Shared.Services
                     };
 
                     byte[] postData = Encoding.ASCII.GetBytes(_serializer.Serialize(mailMessageRequest));
-                    byte[] response = await wc.UploadDataTaskAsync(url, postData);
+                    await wc.UploadDataTaskAsync(url, postData);
 
                 }
             }
@@ -125,7 +125,7 @@ namespace AlsaNex.Shared.Services
                     };
 
                     byte[] postData = Encoding.ASCII.GetBytes(_serializer.Serialize(request));
-                    byte[] response = await wc.UploadDataTaskAsync(url, postData);
+                    await wc.UploadDataTaskAsync(url, postData);
                     _log.Write("Updated windows account credential in hosting");
                     return true;
                 }

@@ -63,7 +63,7 @@ namespace AlsaNex.Shared.Services
             _hostingSystem.CreateDirectory(dest);
 
             foreach (string dirPath in _hostingSystem.GetDirectories(src, "*", SearchOption.AllDirectories))
-                _hostingSystem.CreateDirectory((dirPath).Replace(src, dest));
+                _hostingSystem.CreateDirectory(dirPath.Replace(src, dest));
 
             foreach (string newPath in _hostingSystem.GetFiles(src, "*.*", SearchOption.AllDirectories))
                 _fileOperation.FileCopy(newPath, newPath.Replace(src, dest), true);
@@ -103,8 +103,7 @@ namespace AlsaNex.Shared.Services
                                     sb.Append(" ");
                                 }
 
-                                var destPath = installationFolder;
-                                sb.Append(String.Format("\"/wsi:{0}\"", destPath));
+                                sb.Append(String.Format("\"/wsi:{0}\"", installationFolder));
           
                                 _hostCmdExecuter.Execute(
                                     _hostingSystem.PathCombine(packagesDir,

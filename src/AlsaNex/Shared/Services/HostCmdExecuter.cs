@@ -57,8 +57,7 @@ namespace AlsaNex.Shared.Services
             cmdProcess.WaitForExit();
             cmdProcess.Close();
 
-            var outputResult = sbErrors + Environment.NewLine  + sbOutput;
-            _log.Write(outputResult);
+            _log.Write(sbErrors + Environment.NewLine + sbOutput);
             afterCallback?.Invoke();
         }
 
@@ -80,7 +79,7 @@ namespace AlsaNex.Shared.Services
                     if (output != null)
                     {
                         _log.Write("PowerShell output: " + output.Message);
-                        if (output.Message.ToString().ToLower().StartsWith("[error]"))
+                        if (output.Message.ToLower().StartsWith("[error]"))
                         {
                             errorsFound = true;
                         }
@@ -93,7 +92,7 @@ namespace AlsaNex.Shared.Services
                     if (output != null)
                     {
                         _log.Write("PowerShell output: " + output.Message);
-                        if (output.Message.ToString().ToLower().StartsWith("[error]"))
+                        if (output.Message.ToLower().StartsWith("[error]"))
                         {
                             errorsFound = true;
                         }

@@ -159,8 +159,6 @@ namespace AlsaNex.Shared.Services
                     foreach (var repoFileInformation in fileRepoList)
                     {
                         var repoFileInformationSplit = repoFileInformation.Split(new[] {'|'});  
-                            
-                        var serverSourceURI = uri;
                         if (repoFileInformationSplit.Length > 1)
                         {
                             var repoFileName = repoFileInformationSplit[0];
@@ -172,7 +170,7 @@ namespace AlsaNex.Shared.Services
                                 continue;
                             }
                             _log.Write($"Downloading '{repoFileName}'");
-                            var serverUriPath =  new Uri($"{serverSourceURI}/{repoFileName}");
+                            var serverUriPath =  new Uri($"{uri}/{repoFileName}");
                             try
                             {
                                 wc.DownloadFile(serverUriPath, sourcefile);
@@ -290,7 +288,7 @@ namespace AlsaNex.Shared.Services
             list.Add(AppCode.WS.ToString());
             list.Add("JA_" + AppCode.WS.ToString());
             list.Add("JA_" + AppCode.ELK.ToString());
-            list.Add(AppCode.SHARED.ToString() ?? "");
+            list.Add(AppCode.SHARED.ToString());
             return list;
         }
     }

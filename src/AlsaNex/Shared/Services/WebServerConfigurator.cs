@@ -28,13 +28,11 @@ namespace AlsaNex.Shared.Services
         public void DeleteUrlAcl(ServiceDataConfig SrvData, System.Action progressCallbac)
         {
             List<string> retVal = new List<string>();
-            string port;
             var portNoHttp = SrvData.TcpPortNumber == 0 ? string.Empty : $":{SrvData.TcpPortNumber}";
             var portHttps = SrvData.HttpsPortNumber == 0 ? string.Empty : $":{SrvData.HttpsPortNumber}";
             var portList = new[] { portNoHttp, portHttps };
-            foreach (var portType in portList)
+            foreach (var port in portList)
             {
-                port = portType;
                 // remove first (http)
                 retVal.Add($"http del urlacl url=\"http://+{port}/\"");
                 // remove 2nd (https)

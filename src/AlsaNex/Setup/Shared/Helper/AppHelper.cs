@@ -40,12 +40,11 @@ namespace AlsaNex.Setup.Shared.Helper
 				{
 					if (WNetGetConnection(originalPath.Substring(0, 2), temp, ref length) == 0)
 					{
-						DirectoryInfo dir = new DirectoryInfo(originalPath);
 						string pathroot = Path.GetPathRoot(originalPath);
 						// Example: Z:\Data\Cfg with Z: mapped to \\srv\share gives root Z:\,
 						// suffix Data\Cfg and result \\srv\share\Data\Cfg.
 						string pathSuffix = Path.GetFullPath(originalPath).Substring(pathroot.Length);
-						result = Path.Combine(temp.ToString().TrimEnd(Array.Empty<char>()), pathSuffix);
+						result = Path.Combine(temp.ToString().TrimEnd(), pathSuffix);
 					}
 				}
 				// An unchanged result means the drive was not mapped, including a local drive, so
@@ -61,7 +60,6 @@ namespace AlsaNex.Setup.Shared.Helper
 		{
 			string result = path;
 			using ManagementObjectSearcher searcher = new ManagementObjectSearcher("select * from win32_share");
-			using ManagementClass mc = new ManagementClass("Win32_Share");
 
 			Dictionary<string, string> sharedData = new Dictionary<string, string>();
 			try
@@ -122,10 +120,9 @@ namespace AlsaNex.Setup.Shared.Helper
 				{
 					if (WNetGetConnection(originalPath.Substring(0, 2), temp, ref length) == 0)
 					{
-						DirectoryInfo dir = new DirectoryInfo(originalPath);
 						string pathroot = Path.GetPathRoot(originalPath);
 						string pathSuffix = Path.GetFullPath(originalPath).Substring(pathroot.Length);
-						result = Path.Combine(temp.ToString().TrimEnd(Array.Empty<char>()), pathSuffix);
+						result = Path.Combine(temp.ToString().TrimEnd(), pathSuffix);
 					}
 				}
 				if (result == originalPath)
