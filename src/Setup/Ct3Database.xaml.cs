@@ -3,7 +3,7 @@
  * with SQL Server authentication when the box is checked, else with the Windows account of the
  * previous page in DomainUserName and DomainPassword. Init must run before the Test button is
  * clicked. Every outcome sets IsConnected, shows any error in lblDBError and raises
- * ButtonIsVisable; changing an input clears IsConnected again once the window has subscribed.
+ * ButtonIsVisible; changing an input clears IsConnected again once the window has subscribed.
  */
 using AlsaNex.Shared.DBRepository;
 using AlsaNex.Shared.Services;
@@ -23,7 +23,7 @@ namespace Setup
     {
         private const string DATABASE = "FennotraConstructionDM";
 
-        public event EventHandler ButtonIsVisable;
+        public event EventHandler ButtonIsVisible;
         public bool IsConnected = false;
         public string DomainUserName = null;
         public string DomainPassword = null;
@@ -69,7 +69,7 @@ namespace Setup
 
         private void Input_Changed(object sender, RoutedEventArgs e)
         {
-            if (ButtonIsVisable != null)
+            if (ButtonIsVisible != null)
             {
                 SetConnected(false, "");
             }
@@ -81,7 +81,7 @@ namespace Setup
             this.btnTestDbCon.IsEnabled = !isConnected;
             this.lblDBError.Text = error;
             this.lblDBError.Visibility = string.IsNullOrEmpty(error) ? Visibility.Hidden : Visibility.Visible;
-            ButtonIsVisable?.Invoke(this, EventArgs.Empty);
+            ButtonIsVisible?.Invoke(this, EventArgs.Empty);
         }
     }
 }

@@ -41,8 +41,8 @@ namespace Setup
         /// Turns the colour strings given to ResetTestUserDomain into label brushes; it is created
         /// before the constructor's first reset needs it.
         /// </summary>
-        private readonly BrushConverter bruchConverter;
-        private UIValidation _uIValidation;
+        private readonly BrushConverter brushConverter;
+        private UIValidation _uiValidation;
         private ILog Log;
         private IUserAccountService _userAccountService;
 
@@ -54,12 +54,12 @@ namespace Setup
         {
             this.Log = mainWindow.Log;
             this._userAccountService = new UserAccountService(this.Log);
-            this._uIValidation = new UIValidation(new HostingSystem(), this.Log);
+            this._uiValidation = new UIValidation(new HostingSystem(), this.Log);
         }
 
         public Ct8ProvidexDataFolder()
         {
-            bruchConverter = new BrushConverter();
+            brushConverter = new BrushConverter();
             IsAuthenticatedDomainUser = false;
             InitializeComponent();
             // The browse button follows whatever enabled state the path box has after the XAML has
@@ -99,7 +99,7 @@ namespace Setup
 
             // Only a path accepted by IsFennotraDirectory is tested for access; any other path gets
             // the incorrect-path message instead.
-            if (this._uIValidation.IsFennotraDirectory(dir))
+            if (this._uiValidation.IsFennotraDirectory(dir))
             {
                 // check if user has access to create/write in this directory
                 try
@@ -188,7 +188,7 @@ namespace Setup
             this.lblUserValid.Text = consoleMessage;
             if(!string.IsNullOrEmpty(lblUserValidForeground))
             {
-                this.lblUserValid.Foreground = (Brush)bruchConverter.ConvertFromString(lblUserValidForeground);
+                this.lblUserValid.Foreground = (Brush)brushConverter.ConvertFromString(lblUserValidForeground);
             }
 
             if (ButtonIsVisible != null)

@@ -417,9 +417,9 @@ namespace Setup
 
         private void DeleteProcess(string exeName)
         {
-            var proccesses = Process.GetProcesses().Where(pr => pr.ProcessName == exeName);
+            var processes = Process.GetProcesses().Where(pr => pr.ProcessName == exeName);
             
-            foreach (var item in proccesses)
+            foreach (var item in processes)
             {
                 _log.Write($"DeleteProcess: {exeName}");
                 item.Kill();

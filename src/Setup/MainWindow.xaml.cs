@@ -39,8 +39,8 @@ namespace Setup
             InitializeComponent();
             _hostingSystem = new HostingSystem();
             _fileOperation = new FileOperation();
-            string jPath = _hostingSystem.PathCombine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), @"Fennotra Software\Fennotra Communication Services");
-            string logDir = _hostingSystem.PathCombine(jPath, "Logs");
+            string programDir = _hostingSystem.PathCombine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), @"Fennotra Software\Fennotra Communication Services");
+            string logDir = _hostingSystem.PathCombine(programDir, "Logs");
             Log = LogFactory.Create(_hostingSystem.PathCombine(logDir, _hostingSystem.GetDateTimeNow().ToString("yyyyMMdd") + @".install.log"));
             _configurationService = new ConfigurationService(_hostingSystem, _fileOperation, SerializerFactory.Create(), new UserAccountService(this.Log));
             DispatcherTimer appTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(1) };
@@ -170,11 +170,11 @@ namespace Setup
                 return false;
             }
 
-            int.TryParse(args["tcpport"], out var t);
-            SrvData.TcpPortNumber = t == 0 ? VariableName.DEFAULT_TPC_PORT : t;
+            int.TryParse(args["tcpport"], out var tcpPort);
+            SrvData.TcpPortNumber = tcpPort == 0 ? VariableName.DEFAULT_TPC_PORT : tcpPort;
 
-            int.TryParse(args["httpsport"], out var s);
-            SrvData.HttpsPortNumber = s == 0 ? VariableName.DEFAULT_HTTPS_PORT : s;
+            int.TryParse(args["httpsport"], out var httpsPort);
+            SrvData.HttpsPortNumber = httpsPort == 0 ? VariableName.DEFAULT_HTTPS_PORT : httpsPort;
 
             SrvData.SslCertificate = args["sslcert"] ?? @"fennotra.jonasportal.example";
             SrvData.DBUserName = args["sqluser"];
@@ -300,7 +300,7 @@ namespace Setup
                     clickedBtn.IsEnabled = false;
                 }
                 
-                ct3Database.ButtonIsVisable += (object ctDb, EventArgs args) =>
+                ct3Database.ButtonIsVisible += (object ctDb, EventArgs args) =>
                 {
                     if ((ctDb as Ct3Database).IsConnected)
                     {
@@ -337,9 +337,9 @@ namespace Setup
                     clickedBtn.IsEnabled = false;
                 }
 
-                Ct4WindowsAccount.ButtonIsVisible += (object ctDigio, EventArgs args) =>
+                Ct4WindowsAccount.ButtonIsVisible += (object ctWindowsAccount, EventArgs args) =>
                 {
-                    if ((ctDigio as Ct4WindowsAccount).IsAuthenticatedDomainUser == true )
+                    if ((ctWindowsAccount as Ct4WindowsAccount).IsAuthenticatedDomainUser == true )
                     {
                         clickedBtn.IsEnabled = true;
                         Ct4WindowsAccount.btnTestDomainUser.IsEnabled = false;
@@ -433,9 +433,9 @@ namespace Setup
             }
         }
 
-        public void DisableNextBtn(bool isVisable)
+        public void DisableNextBtn(bool isVisible)
         {
-            if (isVisable)
+            if (isVisible)
             {
                 btnNext.Visibility = Visibility.Visible;
             }

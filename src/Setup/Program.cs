@@ -27,8 +27,8 @@ namespace Setup
             String resourceName = args.Name.Contains(",") ? args.Name.Substring(0, args.Name.IndexOf(',')) : args.Name.Replace(".dll", "");
             resourceName = resourceName.Replace(".", "_");
             if (resourceName.EndsWith("_resources") ) return null;
-            var assembly = (byte[])new ResourceManager(this.GetType().Namespace + ".Properties.Resources", Assembly.GetExecutingAssembly()).GetObject(resourceName);
-            return assembly != null ? Assembly.Load(assembly) : null;
+            var assemblyBytes = (byte[])new ResourceManager(this.GetType().Namespace + ".Properties.Resources", Assembly.GetExecutingAssembly()).GetObject(resourceName);
+            return assemblyBytes != null ? Assembly.Load(assemblyBytes) : null;
         }
 
     }

@@ -49,7 +49,7 @@ namespace AlsaNex.Shared.Services
         {
             var dbname = (string)SrvData["DBName"];
             var dbUsername = (string)SrvData["DBUserName"];
-            var dbPAssword = (string)SrvData["DBPassword"];
+            var dbPassword = (string)SrvData["DBPassword"];
             _log.Write("Scripts   Folder: " + scriptsFolder) ;
             var updateFolder = AppHelper.GetUNCPath(scriptsFolder);
             if (scriptsFolder == updateFolder && updateFolder.ToUpper().StartsWith(@"C:\"))
@@ -64,15 +64,15 @@ namespace AlsaNex.Shared.Services
                 {
                     new SPParameter() { ParamName = "@DirPath", Value = updateFolder ?? string.Empty },
                     new SPParameter() { ParamName = "@DbUser", Value = dbUsername ?? string.Empty },
-                    new SPParameter() { ParamName = "@DbPassword", Value = dbPAssword ?? string.Empty },
+                    new SPParameter() { ParamName = "@DbPassword", Value = dbPassword ?? string.Empty },
                     new SPParameter() { ParamName = "@DbName", Value = dbname ?? string.Empty },
                     new SPParameter() { ParamName = "@Code", Value = appCode ?? string.Empty }
                 };
-                var integratyInfo = _wSDBRepositoryHandler.GetItemsByDataReader(cmdStr, CommandType.Text, parameters.ToArray());
+                var messages = _wSDBRepositoryHandler.GetItemsByDataReader(cmdStr, CommandType.Text, parameters.ToArray());
 
                 try
                 {
-                    foreach(var message in integratyInfo)
+                    foreach(var message in messages)
                     {
                         _log.Write(message);
                     }
@@ -154,8 +154,8 @@ namespace AlsaNex.Shared.Services
         {
             var isInitializing = true;
             string query = "SELECT Count(*) FROM sys.objects WHERE object_id = OBJECT_ID(N'[dbo].[zzProfile]') AND type in (N'U')";
-            var checklist = _wSDBRepositoryHandler.GetItem<int>(query, CommandType.Text);
-            if(checklist > 0)
+            var count = _wSDBRepositoryHandler.GetItem<int>(query, CommandType.Text);
+            if(count > 0)
             {
                 query = "SELECT COUNT(*) From [dbo].[zzProfile] WHERE Name=@Name and Value=0";
                 var parameters = new List<SPParameter>() { new SPParameter() { ParamName = "@Name", Value = appCode ?? string.Empty } };
@@ -167,12 +167,12 @@ namespace AlsaNex.Shared.Services
 
         public void PreInstallSqlObjects(string dbName)
         {
-            const string usd = "RUN_SQL_SCRIPTS_FROM_DIRECTORY_V3";
+            const string procedureName = "RUN_SQL_SCRIPTS_FROM_DIRECTORY_V3";
             const string schema = "DBO";
-            string query = string.Format("Select count(*) From INFORMATION_SCHEMA.ROUTINES Where ROUTINE_NAME = '{0}' and ROUTINE_SCHEMA = '{1}' and ROUTINE_CATALOG = @DbName", usd, schema);
+            string query = string.Format("Select count(*) From INFORMATION_SCHEMA.ROUTINES Where ROUTINE_NAME = '{0}' and ROUTINE_SCHEMA = '{1}' and ROUTINE_CATALOG = @DbName", procedureName, schema);
             var parameters = new List<SPParameter>() { new SPParameter() { ParamName = "@DbName", Value = dbName ?? string.Empty } };
-            var checklist = _wSDBRepositoryHandler.GetItem<int>(query, CommandType.Text, parameters.ToArray());
-            if (checklist == 0)
+            var count = _wSDBRepositoryHandler.GetItem<int>(query, CommandType.Text, parameters.ToArray());
+            if (count == 0)
             {
                 string queryCreate = @"
                                                   CREATE PROCEDURE [dbo].[run_sql_scripts_from_directory_v3](

@@ -61,20 +61,20 @@ namespace AlsaNex.Shared.Services
         public void SendEmail(string mailsender, string sendTo, string subject, string mailbody, string senderHost, int senderPort, string username, string password)
         {
             using MailMessage msg = new MailMessage(mailsender, sendTo);
-            using SmtpClient dClient = new SmtpClient();
-            dClient.Port = senderPort;
-            dClient.DeliveryMethod = SmtpDeliveryMethod.Network;
+            using SmtpClient client = new SmtpClient();
+            client.Port = senderPort;
+            client.DeliveryMethod = SmtpDeliveryMethod.Network;
             if (!(string.IsNullOrEmpty(username) || string.IsNullOrEmpty(password)))
             {
-                dClient.EnableSsl = true;
-                dClient.UseDefaultCredentials = false;
-                dClient.Credentials = new NetworkCredential(username, password);
+                client.EnableSsl = true;
+                client.UseDefaultCredentials = false;
+                client.Credentials = new NetworkCredential(username, password);
 
             }
-            dClient.Host = senderHost;
+            client.Host = senderHost;
             msg.Subject = subject;
             msg.Body = mailbody;
-            dClient.Send(msg);
+            client.Send(msg);
         }
 
         private MailMessage CreateEmailMessage(string emailFrom, string sendTo, string subject, string msgBody, bool isBodyHtml)

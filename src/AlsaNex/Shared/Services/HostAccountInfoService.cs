@@ -27,8 +27,8 @@ namespace AlsaNex.Shared.Services
             _envApi = Environment.GetEnvironmentVariable("FennotraWebApi");
             _URI = string.IsNullOrEmpty(_envApi) && string.IsNullOrWhiteSpace(_envApi) ? "/GetAccountInfo" : _envApi + "/GetAccountInfo";
             _serializer = SerializerFactory.Create();
-            var accountInforRequestModel = new AccountInfoRequestModel() { Mode = AppEnv, AccountCode = accountCode, Token = "<AUTH_TOKEN>"};
-            _Request = _serializer.Serialize(accountInforRequestModel);
+            var accountInfoRequestModel = new AccountInfoRequestModel() { Mode = AppEnv, AccountCode = accountCode, Token = "<AUTH_TOKEN>"};
+            _Request = _serializer.Serialize(accountInfoRequestModel);
             _accountCode = accountCode;
             _log = log;
         }
@@ -42,9 +42,9 @@ namespace AlsaNex.Shared.Services
                 {
                     wc.Headers[HttpRequestHeader.ContentType] = "application/json";
                     byte[] reqPostData = Encoding.ASCII.GetBytes(_Request);
-                    byte[] respRepsonse = wc.UploadData(_URI, reqPostData);
+                    byte[] response = wc.UploadData(_URI, reqPostData);
                     JavaScriptSerializer javaScriptSerializer = new JavaScriptSerializer();
-                    string responseMsg = Encoding.ASCII.GetString(respRepsonse).Trim(new char[] { '\"' }).Replace("\\\"", "\"");
+                    string responseMsg = Encoding.ASCII.GetString(response).Trim(new char[] { '\"' }).Replace("\\\"", "\"");
                     var resultObject = javaScriptSerializer.Deserialize<Dictionary<string, string>>(responseMsg);
                     result = new SortedDictionary<string, string>(resultObject);
                 }
@@ -65,9 +65,9 @@ namespace AlsaNex.Shared.Services
                 {
                     wc.Headers[HttpRequestHeader.ContentType] = "application/json";
                     byte[] reqPostData = Encoding.ASCII.GetBytes(_Request);
-                    byte[] respRepsonse = await wc.UploadDataTaskAsync(_URI, reqPostData);
+                    byte[] response = await wc.UploadDataTaskAsync(_URI, reqPostData);
                     JavaScriptSerializer javaScriptSerializer = new JavaScriptSerializer();
-                    string responseMsg = Encoding.ASCII.GetString(respRepsonse).Trim(new char[] { '\"' }).Replace("\\\"", "\"");
+                    string responseMsg = Encoding.ASCII.GetString(response).Trim(new char[] { '\"' }).Replace("\\\"", "\"");
                     var resultObject = javaScriptSerializer.Deserialize<Dictionary<string, string>>(responseMsg);
                     result = new SortedDictionary<string, string>(resultObject);
                 }

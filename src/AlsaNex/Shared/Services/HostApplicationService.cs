@@ -90,15 +90,15 @@ namespace AlsaNex.Shared.Services
                             isMoveFolder = preinstaller.IsMoveFolder;
                             if (preinstaller.ActionCommand != null)
                             {
-                                string paramString1 = null;
+                                string paramString = null;
                                 var sb = new System.Text.StringBuilder();
                                 if (preinstaller.ActionCommand.Params.Any())
                                 {
-                                    paramString1 = string.Join(" ", preinstaller.ActionCommand.Params);
-                                    sb.Append(paramString1);
+                                    paramString = string.Join(" ", preinstaller.ActionCommand.Params);
+                                    sb.Append(paramString);
                                 }
 
-                                if (paramString1 != null)
+                                if (paramString != null)
                                 {
                                     sb.Append(" ");
                                 }
@@ -130,7 +130,7 @@ namespace AlsaNex.Shared.Services
                         _directoryFileAccessService.GrantDirAccess(packageInstallationDir, FileSystemRights.ReadAndExecute);
                     }
 
-                        //scr folders
+                        //src folders
                     string[] srcFolders = Directory.GetDirectories(packagesDir);
 
                     //Early Delete of "Source" Folders in InstallPath

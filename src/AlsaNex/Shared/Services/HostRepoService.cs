@@ -25,7 +25,7 @@ namespace AlsaNex.Shared.Services
         private readonly ILog _log;
         private readonly IHostingSystem _hostingSystem;
 
-        public HostRepoService(string varibaleName, ILog log, IHostingSystem hostingSystem) : base(varibaleName)
+        public HostRepoService(string variableName, ILog log, IHostingSystem hostingSystem) : base(variableName)
         {
             _baseUri = BuildURL("GetAppRepo");
             _log = log;
@@ -230,8 +230,8 @@ namespace AlsaNex.Shared.Services
                             var responseContent = response.Content.ReadAsStringAsync().Result;
                             if (responseContent != null)
                             {
-                                var jwt = new JavaScriptSerializer();
-                                var serverModel = jwt.Deserialize<IEnumerable<AppCodeInfo>>(responseContent);
+                                var javaScriptSerializer = new JavaScriptSerializer();
+                                var serverModel = javaScriptSerializer.Deserialize<IEnumerable<AppCodeInfo>>(responseContent);
                                 return serverModel.ToList();
                             }
                         }

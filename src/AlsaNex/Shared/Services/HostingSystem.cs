@@ -226,7 +226,7 @@ namespace AlsaNex.Shared.Services
             try
             {
                 var processList = Process.GetProcessesByName(filename, Environment.MachineName);
-                // This paramter takes in the Buffer size, and it returns the size needed.
+                // This parameter takes in the Buffer size, and it returns the size needed.
 
               
                 var nCapacity = 1024u;
@@ -244,8 +244,8 @@ namespace AlsaNex.Shared.Services
                             continue;
                         }
 
-                        var queryFullProcessImageName = lpExeName.ToString();
-                        if (!destFile.Equals(queryFullProcessImageName,StringComparison.InvariantCultureIgnoreCase))
+                        var processImageName = lpExeName.ToString();
+                        if (!destFile.Equals(processImageName,StringComparison.InvariantCultureIgnoreCase))
                         {
                             continue;
                         }

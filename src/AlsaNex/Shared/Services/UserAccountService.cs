@@ -30,13 +30,13 @@ namespace AlsaNex.Shared.Services
         }
         private bool IsAdministratorNoCache(string userName, string password)
         {
-            var idd = GetUserIdentity(userName, password);
-            if (GetDomain(idd.Name) != GetDomain(userName))
+            var identity = GetUserIdentity(userName, password);
+            if (GetDomain(identity.Name) != GetDomain(userName))
             {
                 return false;
             }
 
-            var principal = new WindowsPrincipal(idd);
+            var principal = new WindowsPrincipal(identity);
             bool res = principal.IsInRole(WindowsBuiltInRole.Administrator);
 
             if (!res)

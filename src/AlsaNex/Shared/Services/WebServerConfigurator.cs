@@ -25,30 +25,30 @@ namespace AlsaNex.Shared.Services
             _log = log;
         }
 
-        public void DeleteUrlAcl(ServiceDataConfig SrvData, System.Action progressCallbac)
+        public void DeleteUrlAcl(ServiceDataConfig SrvData, System.Action progressCallback)
         {
-            List<string> retVal = new List<string>();
+            List<string> netshCommands = new List<string>();
             var portNoHttp = SrvData.TcpPortNumber == 0 ? string.Empty : $":{SrvData.TcpPortNumber}";
             var portHttps = SrvData.HttpsPortNumber == 0 ? string.Empty : $":{SrvData.HttpsPortNumber}";
             var portList = new[] { portNoHttp, portHttps };
             foreach (var port in portList)
             {
                 // remove first (http)
-                retVal.Add($"http del urlacl url=\"http://+{port}/\"");
+                netshCommands.Add($"http del urlacl url=\"http://+{port}/\"");
                 // remove 2nd (https)
-                retVal.Add($"http del urlacl url=\"https://+{port}/\"");
+                netshCommands.Add($"http del urlacl url=\"https://+{port}/\"");
             }
 
-            foreach (var rv in retVal)
+            foreach (var netshCommand in netshCommands)
             {
-                _hostCmdExecuter.Execute("netsh.exe", rv, null, progressCallbac, progressCallbac);
+                _hostCmdExecuter.Execute("netsh.exe", netshCommand, null, progressCallback, progressCallback);
             }
 
         }
 
         public void Configure(ServiceDataConfig SrvData, System.Action progressCallback)
         {
-            List<string> retVal2 = new List<string>();
+            List<string> netshCommands = new List<string>();
 
             if (SrvData.HttpsPortNumber != 0)
             {
@@ -59,8 +59,8 @@ namespace AlsaNex.Shared.Services
                 if (!string.IsNullOrWhiteSpace(Port) && !string.IsNullOrWhiteSpace(SslCertificateName))
                 {
 
-                    retVal2.Add($"http del sslcert ipport=\"0.0.0.0{Port}\"");
-                    retVal2.Add($"http del urlacl url=\"https://+{Port}/\"");
+                    netshCommands.Add($"http del sslcert ipport=\"0.0.0.0{Port}\"");
+                    netshCommands.Add($"http del urlacl url=\"https://+{Port}/\"");
 
                     var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
                     store.Open(OpenFlags.OpenExistingOnly);
@@ -69,7 +69,7 @@ namespace AlsaNex.Shared.Services
                     {
                         var certHash = certs[0].Thumbprint;
                         var appGuid = System.Guid.NewGuid().ToString("B");
-                        retVal2.Add($"http add sslcert ipport=\"0.0.0.0{Port}\" certhash=\"{certHash}\" appid=\"{appGuid}\"");
+                        netshCommands.Add($"http add sslcert ipport=\"0.0.0.0{Port}\" certhash=\"{certHash}\" appid=\"{appGuid}\"");
                     }
 
                     store.Close();
@@ -78,16 +78,16 @@ namespace AlsaNex.Shared.Services
             try
             {
 
-                _log.Write("Register Https: " + string.Join(", ", retVal2));
-                foreach (var rv2 in retVal2)
+                _log.Write("Register Https: " + string.Join(", ", netshCommands));
+                foreach (var netshCommand in netshCommands)
                 {
-                    _hostCmdExecuter.Execute("netsh.exe", rv2, null, progressCallback, progressCallback);
+                    _hostCmdExecuter.Execute("netsh.exe", netshCommand, null, progressCallback, progressCallback);
                 }
             }
             catch (Exception ex)
             {
                 _log.Write(ex.Message);
-                _log.Write("Register Https: " + string.Join(", ", retVal2));
+                _log.Write("Register Https: " + string.Join(", ", netshCommands));
 
             }
         }
@@ -155,16 +155,16 @@ namespace AlsaNex.Shared.Services
             xdoc.XmlResolver = null;
 
             xdoc.Load(filePath);
-            var prorotype = xdoc.GetElementsByTagName(tagName);
-            if (prorotype.Count == 0)
+            var elements = xdoc.GetElementsByTagName(tagName);
+            if (elements.Count == 0)
             {
                 _log.Write($"{tagName} tag isn't in {filePath}");
                 return;
             }
 
-            foreach (XmlNode xmlAttribute in prorotype)
+            foreach (XmlNode element in elements)
             {
-                var node = xmlAttribute?.Attributes[attributeName];
+                var node = element?.Attributes[attributeName];
 
                 if (node != null)
                 {
@@ -172,7 +172,7 @@ namespace AlsaNex.Shared.Services
                 }
                 else
                 {
-                    xmlAttribute.InnerXml = value;
+                    element.InnerXml = value;
                 }
             }
 

@@ -30,21 +30,21 @@ namespace AlsaNex.Setup.Shared.Helper
 		public static string GetUNCPath2(string originalPath)
 		{
 			string result = originalPath;
-			StringBuilder temp = new StringBuilder(4096);
-			int length = temp.Capacity;
+			StringBuilder remoteName = new StringBuilder(4096);
+			int length = remoteName.Capacity;
 			// must be a drive mapped to a letter
 			if ((originalPath.Length > 2) && (originalPath[1] == ':'))
 			{
 				char c = originalPath[0];
 				if ((c >= 'a' && c <= 'z' || c >= 'A' && c <= 'Z'))
 				{
-					if (WNetGetConnection(originalPath.Substring(0, 2), temp, ref length) == 0)
+					if (WNetGetConnection(originalPath.Substring(0, 2), remoteName, ref length) == 0)
 					{
 						string pathroot = Path.GetPathRoot(originalPath);
 						// Example: Z:\Data\Cfg with Z: mapped to \\srv\share gives root Z:\,
 						// suffix Data\Cfg and result \\srv\share\Data\Cfg.
 						string pathSuffix = Path.GetFullPath(originalPath).Substring(pathroot.Length);
-						result = Path.Combine(temp.ToString().TrimEnd(), pathSuffix);
+						result = Path.Combine(remoteName.ToString().TrimEnd(), pathSuffix);
 					}
 				}
 				// An unchanged result means the drive was not mapped, including a local drive, so
@@ -110,19 +110,19 @@ namespace AlsaNex.Setup.Shared.Helper
 		public static string GetUNCPath(string originalPath)
 		{
 			string result = originalPath;
-			StringBuilder temp = new StringBuilder(4096);
-			int length = temp.Capacity;
+			StringBuilder remoteName = new StringBuilder(4096);
+			int length = remoteName.Capacity;
 			// must be a drive mapped to a letter
 			if ((originalPath.Length > 2) && (originalPath[1] == ':'))
 			{
 				char c = originalPath[0];
 				if ((c >= 'a' && c <= 'z' || c >= 'A' && c <= 'Z'))
 				{
-					if (WNetGetConnection(originalPath.Substring(0, 2), temp, ref length) == 0)
+					if (WNetGetConnection(originalPath.Substring(0, 2), remoteName, ref length) == 0)
 					{
 						string pathroot = Path.GetPathRoot(originalPath);
 						string pathSuffix = Path.GetFullPath(originalPath).Substring(pathroot.Length);
-						result = Path.Combine(temp.ToString().TrimEnd(), pathSuffix);
+						result = Path.Combine(remoteName.ToString().TrimEnd(), pathSuffix);
 					}
 				}
 				if (result == originalPath)

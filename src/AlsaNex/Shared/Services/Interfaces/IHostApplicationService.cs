@@ -4,7 +4,7 @@ namespace AlsaNex.Shared.Services.Interfaces
 {
     public interface IHostApplicationService
     {
-        bool MovePackagesFromTempToApplicationFolder(string tmpDir, string installationFolder, Action progressCallback, out string pckageName, bool isSetup = false);
+        bool MovePackagesFromTempToApplicationFolder(string tmpDir, string installationFolder, Action progressCallback, out string packageName, bool isSetup = false);
         void MoveDirectory(string src, string dest);
     }
 }
