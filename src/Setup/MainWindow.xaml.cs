@@ -239,7 +239,7 @@ namespace Setup
         {
             ct1Welcome.lblText.Content = new TextBlock { Text = message + ".\n Please run the executable with help parameter for details", TextWrapping = TextWrapping.Wrap };
 
-            ((System.Windows.Controls.Button)this.MainGrid.FindName("btnClose")).Content = "Close";
+            btnClose.Content = "Close";
 
             btnNext.Visibility = Visibility.Hidden;
             _ucCounter++;
@@ -263,7 +263,6 @@ namespace Setup
 
         private void btnNext_Click(object sender, RoutedEventArgs e)
         {
-            var lblHeader = ((Label)this.MainGrid.FindName("lblHeader"));
             Button clickedBtn = (Button)sender;
             if (_ucCounter == 0)
             {
@@ -427,7 +426,7 @@ namespace Setup
                     ct1Welcome.lblText.Content = new TextBlock { Text = "Installation was completed with errors.\nPlease see log and/or reinstall Fennotra Communication Services.", TextWrapping = TextWrapping.Wrap };
                 }
 
-                ((System.Windows.Controls.Button)this.MainGrid.FindName("btnClose")).Content = "Finish";
+                btnClose.Content = "Finish";
                 clickedBtn.Visibility = Visibility.Hidden;
                 _ucCounter++;
             }
@@ -465,7 +464,7 @@ namespace Setup
                 imgBackground.Visibility = Visibility.Hidden;
                 HideAllControls();
                 ct2Directory.Visibility = Visibility.Visible;
-                ((Label)this.MainGrid.FindName("lblHeader")).Content = "Installation Folder";
+                lblHeader.Content = "Installation Folder";
                 AppDir = ct2Directory.GetInstallationFolder();
                 _ucCounter--;
             }
@@ -483,7 +482,7 @@ namespace Setup
                 }
                 HideAllControls();
                 ct3Database.Visibility = Visibility.Visible;
-                ((Label)this.MainGrid.FindName("lblHeader")).Content = "Database Info";
+                lblHeader.Content = "Database Info";
 
                 _ucCounter--;
             }
@@ -503,7 +502,7 @@ namespace Setup
                 btnPrevious.Visibility = Visibility.Visible;
                 HideAllControls();
                 Ct4WindowsAccount.Visibility = Visibility.Visible;
-                ((Label)this.MainGrid.FindName("lblHeader")).Content = "Windows Account Credentials";
+                lblHeader.Content = "Windows Account Credentials";
 
                 _ucCounter--;
             }
@@ -513,7 +512,7 @@ namespace Setup
                 btnNext.IsEnabled = true;
                 HideAllControls();
                 ct5Http.Visibility = Visibility.Visible;
-                ((Label)this.MainGrid.FindName("lblHeader")).Content = "Setup Details";
+                lblHeader.Content = "Setup Details";
                 _ucCounter--;
             }
         }
